@@ -1,0 +1,13 @@
+using Nop.Core;
+
+namespace MelveVo.Plugin.Misc.HistoryofChanges.Domain
+{
+
+    /// <summary>
+    /// AuditProperty
+    /// </summary>
+    public class AuditProperty : BaseEntity
+    {
+        public string Property { get; set; }
+    }
+}

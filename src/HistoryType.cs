@@ -1,0 +1,10 @@
+namespace MelveVo.Plugin.Misc.HistoryofChanges
+{
+    public enum HistoryType
+    {
+        Unknown,
+        Deleted,
+        Insert,
+        Update
+    }
+}

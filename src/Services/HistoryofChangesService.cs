@@ -1,0 +1,298 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using MelveVo.Plugin.Misc.HistoryofChanges.Domain;
+using Nop.Core;
+using Nop.Data;
+
+namespace MelveVo.Plugin.Misc.HistoryofChanges.Services;
+
+public class HistoryofChangesService : IHistoryofChangesService
+{
+    #region Fields
+
+    private readonly IRepository<HistoryRec> _historyRecMaprepository;
+    private readonly IRepository<HistoryRecItem> _historyRecItemMaprepository;
+    private readonly IRepository<AuditProperty> _auditPropertyMaprepository;
+
+    private readonly HistoryofChangesSettings _historyofChangesSettings;
+
+    #endregion
+
+    #region Ctor
+
+    public HistoryofChangesService(IRepository<HistoryRec> historyRecMaprepository,
+        IRepository<HistoryRecItem> historyRecItemMaprepository,
+        IRepository<AuditProperty> auditPropertyMaprepository,
+        HistoryofChangesSettings historyofChangesSettings)
+    {
+        _historyRecMaprepository = historyRecMaprepository;
+        _historyRecItemMaprepository = historyRecItemMaprepository;
+        _auditPropertyMaprepository = auditPropertyMaprepository;
+
+        _historyofChangesSettings = historyofChangesSettings;
+    }
+
+    #endregion
+
+    #region Methods HistoryRec
+
+    /// <summary>
+    /// Gets all log items
+    /// </summary>
+    /// <param name="createdOnFrom">Log item creation from; null to load all records</param>
+    /// <param name="createdOnTo">Log item creation to; null to load all records</param>
+    /// <param name="entityGroup">Entity group; empty to load all records</param>
+    /// <param name="entityId">Entity identifier; nullable</param>
+    /// <param name="pageIndex">Page index</param>
+    /// <param name="pageSize">Page size</param>
+    /// <param name="ipAddress">Ip address; null or empty to load all records</param>
+    /// <returns>Log item items</returns>
+    public virtual async Task<IPagedList<HistoryRec>> GetAllHistoryRecsAsync(DateTime? createdOnFrom = null,
+        DateTime? createdOnTo = null, string entityGroup = "",
+        int? entityId = null, int pageIndex = 0, int pageSize = int.MaxValue, string? ipAddress = null)
+    {
+        var historyRecs = _historyRecMaprepository.Table;
+
+        if (!string.IsNullOrEmpty(ipAddress))
+            historyRecs = historyRecs.Where(ar => ar.IpAddress.Contains(ipAddress));
+
+        if (createdOnFrom.HasValue)
+            historyRecs = historyRecs.Where(ar => createdOnFrom.Value <= ar.CreatedOnUtc);
+
+        if (createdOnTo.HasValue)
+            historyRecs = historyRecs.Where(ar => createdOnTo.Value >= ar.CreatedOnUtc);
+
+        if (!string.IsNullOrEmpty(entityGroup) && entityGroup != "All")
+        {
+            switch (entityGroup)
+            {
+                case "HomePage":
+                    historyRecs = historyRecs.Where(ar => ar.EntityGroup == "HomePage" || ar.EntityGroup == "HomePageTopics" || ar.EntityGroup == "HomePageCategories" || ar.EntityGroup == "HomePageBestsellers" || ar.EntityGroup == "HomePageProducts");
+                    break;
+
+                case "SimpleProduct":
+                    historyRecs = historyRecs.Where(ar => ar.EntityGroup == "SimpleProduct" || ar.EntityGroup == "DownloadableProduct");
+                    break;
+
+                default:
+                    historyRecs = historyRecs.Where(ar => ar.EntityGroup == entityGroup);
+                    break;
+            }
+            if (entityId.HasValue && entityId.Value > 0)
+                historyRecs = historyRecs.Where(ar => ar.EntityId == entityId.Value);
+        }
+
+        //ar => ar.CreatedOnUtc descending
+        historyRecs = historyRecs.OrderByDescending(ar => ar.CreatedOnUtc);
+
+        var historyRecsList = await historyRecs.ToPagedListAsync(pageIndex, pageSize);
+
+        return historyRecsList;
+    }
+
+    /// <summary>
+    /// Inserts an log item item
+    /// </summary>
+    /// <param name="historyRec">Log item item</param>
+    public virtual async Task InsertHistoryRecAsync(HistoryRec historyRec)
+    {
+        if (historyRec == null)
+            throw new ArgumentNullException(nameof(historyRec));
+
+        await _historyRecMaprepository.InsertAsync(historyRec, false);
+    }
+
+    /// <summary>
+    /// Gets a log items
+    /// </summary>
+    /// <param name="historyRecId">Log item item identifier</param>
+    /// <returns>Information about item</returns>
+    public virtual async Task<HistoryRec> GetHistoryRecByIdAsync(int historyRecId)
+    {
+        if (historyRecId == 0)
+            return null;
+
+        return await _historyRecMaprepository.GetByIdAsync(historyRecId);
+    }
+
+    /// <summary>
+    /// Updates the log item item
+    /// </summary>
+    /// <param name="historyRec">Log item item</param>
+    public virtual async Task UpdateHistoryRecAsync(HistoryRec historyRec)
+    {
+        if (historyRec == null)
+            throw new ArgumentNullException(nameof(historyRec));
+
+        await _historyRecMaprepository.UpdateAsync(historyRec, false);
+    }
+
+    /// <summary>
+    /// Delete the item
+    /// </summary>
+    /// <param name="historyRec">Log item</param>
+    public virtual async Task DeleteHistoryRecAsync(HistoryRec historyRec)
+    {
+        if (historyRec == null)
+            throw new ArgumentNullException(nameof(historyRec));
+
+        await _historyRecMaprepository.DeleteAsync(historyRec, false);
+    }
+
+    /// <summary>
+    /// Clear Log
+    /// </summary>
+    public virtual async Task ClearAllLogAsync(bool clearalldata = true)
+    {
+        if (clearalldata)
+        {
+            //we use the "Truncate" method because it'll be faster.
+            await _historyRecItemMaprepository.TruncateAsync(true);
+
+            var query = from hs in _historyRecMaprepository.Table
+                        select hs;
+            var historyRecs = await query.ToListAsync();
+            await _historyRecMaprepository.DeleteAsync(historyRecs, false);
+        }
+        else
+        {
+            //clear old Log
+            var allrecords = await _historyRecMaprepository.Table
+                 .Where(hs => hs.CreatedOnUtc < DateTime.UtcNow.AddDays(-(double)_historyofChangesSettings.SaveLogDays))
+                 .ToListAsync();
+            foreach (var allrecorditem in allrecords)
+            {
+                await _historyRecMaprepository.DeleteAsync(allrecorditem, true);
+            }
+            //clear count is more than Boundary
+            var count = await _historyRecMaprepository.Table.CountAsync();
+            if (count > _historyofChangesSettings.MaximumRecords)
+            {
+                var lastrecords = await _historyRecMaprepository.Table
+                    .OrderBy(hs => hs.CreatedOnUtc)
+                    .Take(count - _historyofChangesSettings.MaximumRecords)
+                    .ToListAsync();
+                foreach (var record in lastrecords)
+                {
+                    await _historyRecMaprepository.DeleteAsync(record, true);
+                }
+            }
+        }
+    }
+    #endregion
+
+    #region Methods  HistoryRecItem
+
+    /// <summary>
+    /// Gets all log item item
+    /// </summary>
+    /// <param name="historyRecId">Log itemid</param>
+    /// <returns>Information about item item</returns>
+    public virtual async Task<IList<HistoryRecItem>> GetAllHistoryRecItemsAsync(int historyRecId)
+    {
+        var historyRecItems = await _historyRecItemMaprepository.Table
+            .Where(lis => lis.HistoryRecId == historyRecId).ToListAsync();
+
+        return historyRecItems;
+    }
+
+    /// <summary>
+    /// Inserts an log item item
+    /// </summary>
+    /// <param name="historyRecItem">Log item item</param>
+    public virtual async Task InsertHistoryRecItemAsync(HistoryRecItem historyRecItem)
+    {
+        if (historyRecItem == null)
+            throw new ArgumentNullException(nameof(historyRecItem));
+
+        await _historyRecItemMaprepository.InsertAsync(historyRecItem, false);
+    }
+
+    /// <summary>
+    /// Gets a log item item
+    /// </summary>
+    /// <param name="historyRecItemId">Log itemid</param>
+    /// <returns>Information about item</returns>
+    public virtual async Task<HistoryRecItem> GetHistoryRecItemByIdAsync(int historyRecItemId)
+    {
+        if (historyRecItemId == 0)
+            return null;
+
+        return await _historyRecItemMaprepository.GetByIdAsync(historyRecItemId);
+    }
+
+    /// <summary>
+    /// Updates the log item item
+    /// </summary>
+    /// <param name="historyRecItem">Log item item</param>
+    public virtual async Task UpdateHistoryRecItemAsync(HistoryRecItem historyRecItem)
+    {
+        if (historyRecItem == null)
+            throw new ArgumentNullException(nameof(historyRecItem));
+
+        await _historyRecItemMaprepository.UpdateAsync(historyRecItem, false);
+    }
+
+    /// <summary>
+    /// Delete the item item
+    /// </summary>
+    /// <param name="historyRecItem">Log item item</param>
+    public virtual async Task DeleteHistoryRecItemAsync(HistoryRecItem historyRecItem)
+    {
+        if (historyRecItem == null)
+            throw new ArgumentNullException(nameof(historyRecItem));
+
+        await _historyRecItemMaprepository.DeleteAsync(historyRecItem, false);
+    }
+
+    #endregion
+
+    #region Methods AuditProperty
+    /// <summary>
+    /// Inserts an Audit Property item
+    /// </summary>
+    /// <param name="auditProperty">Audit Property item</param>
+    public virtual async Task InsertAuditPropertyAsync(AuditProperty auditProperty)
+    {
+        if (auditProperty == null)
+            throw new ArgumentNullException(nameof(auditProperty));
+
+        await _auditPropertyMaprepository.InsertAsync(auditProperty);
+    }
+
+    /// <summary>
+    /// Delete the Audit Property item
+    /// </summary>
+    /// <param name="auditProperty">Audit Property item</param>
+    public virtual async Task DeleteAuditPropertyAsync(AuditProperty auditProperty)
+    {
+        if (auditProperty == null)
+            throw new ArgumentNullException(nameof(auditProperty));
+
+        await _auditPropertyMaprepository.DeleteAsync(auditProperty);
+    }
+
+    /// <summary>
+    /// Gets all Audit Properties item
+    ///</summary>
+    /// <param name="pattern">Audit Properties item</param>
+    /// <returns>Audit Properties lists</returns>
+    public virtual async Task<IList<AuditProperty>> GetAllAuditPropertiesAsync(string pattern = "")
+    {
+        var auditProperties = _auditPropertyMaprepository.Table;
+
+        // Filter search
+        if (!string.IsNullOrEmpty(pattern) && pattern != "--SEARCH--")
+            auditProperties = auditProperties.Where(ap => (ap.Property ?? "").StartsWith(pattern, StringComparison.InvariantCultureIgnoreCase));
+
+        auditProperties = auditProperties.OrderBy(ap => ap.Property);
+
+        var lists = await auditProperties.ToListAsync();
+
+        return lists;
+    }
+    #endregion
+
+}
