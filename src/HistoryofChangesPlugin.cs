@@ -9,7 +9,6 @@ using MelveVo.Plugin.Misc.HistoryofChanges.Services;
 using Nop.Core;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Domain.ScheduleTasks;
-using Nop.Core.Http.Extensions;
 using Nop.Core.Infrastructure;
 using Nop.Data;
 using Nop.Services.Cms;

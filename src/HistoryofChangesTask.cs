@@ -27,7 +27,7 @@ public class HistoryofChangesTask : IScheduleTask
         if (plugin == null || !plugin.Installed)
             return;
 
-        var activate = await _settingService.GetSettingByKeyAsync<bool>("HistoryofChangesSettings.ActivateEmailLog", false);
+        var activate = await _settingService.GetSettingByKeyAsync<bool>("HistoryofChangesSettings.Enabled", false);
 
         if (activate)
             try

@@ -5,7 +5,6 @@ using MelveVo.Plugin.Misc.HistoryofChanges.Models;
 using MelveVo.Plugin.Misc.HistoryofChanges.Services;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
-using Nop.Core.Domain.Logging;
 using Nop.Services.Customers;
 using Nop.Services.Localization;
 using Nop.Services.Security;

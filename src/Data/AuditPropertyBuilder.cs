@@ -13,7 +13,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
         public override void MapEntity(CreateTableExpressionBuilder table)
 
         {
-            table.WithColumn("PropName").AsString(100).NotNullable();
+            table.WithColumn(nameof(AuditProperty.Property)).AsString(100).NotNullable();
         }
     }
 }

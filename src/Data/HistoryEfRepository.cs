@@ -89,7 +89,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
 
                 var list = new List<string>();
 
-                pattern += "-";
+                pattern += ".";
 
                 foreach (var item in await _repository.Table.ToListAsync())
                 {
@@ -283,7 +283,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                                 if (!(entity is LocalizedProperty))
                                     return;
 
-                                var lp1 = entity as LocalizedProperty;
+                                var lp1 = await GetByIdAsync(entity.Id) as LocalizedProperty;
                                 if (lp1 == null)
                                     return;
 

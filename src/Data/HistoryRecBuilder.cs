@@ -18,8 +18,8 @@ public class HistoryRecBuilder : NopEntityBuilder<HistoryRec>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(HistoryRec.ActionName)).AsString(400).NotNullable()
-            .WithColumn(nameof(HistoryRec.RecievingEmail)).AsString(200).Nullable();
+            .WithColumn(nameof(HistoryRec.EntityGroup)).AsString(400).NotNullable()
+            .WithColumn(nameof(HistoryRec.IpAddress)).AsString(200).Nullable();
     }
 
     #endregion

@@ -42,13 +42,13 @@ public class SchemaMigration : Migration
 
     private void DeleteTable()
     {
-        if (Schema.Table(AuditProperty.TableName).Column(nameof(AuditProperty.TableName)).Exists())
+        if (Schema.Table(AuditProperty.TableName).Exists())
             Delete.Table(AuditProperty.TableName);
 
-        if (Schema.Table(HistoryRec.TableName).Column(nameof(AuditProperty.TableName)).Exists())
+        if (Schema.Table(HistoryRec.TableName).Exists())
             Delete.Table(HistoryRec.TableName);
 
-        if (Schema.Table(HistoryRecItem.TableName).Column(nameof(AuditProperty.TableName)).Exists())
+        if (Schema.Table(HistoryRecItem.TableName).Exists())
             Delete.Table(HistoryRecItem.TableName);
     }
 }

@@ -8,6 +8,8 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Domain
     /// </summary>
     public class AuditProperty : BaseEntity
     {
+        public const string TableName = "FSHistoryofChanges_AuditProperty";
+
         public string Property { get; set; }
     }
 }

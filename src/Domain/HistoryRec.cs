@@ -8,6 +8,8 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Domain
     /// </summary>
     public class HistoryRec : BaseEntity
     {
+        public const string TableName = "FSHistoryofChanges_HistoryRec";
+
         public string EntityGroup { get; set; }
         public int EntityId { get; set; }
         public int CustomerId { get; set; }

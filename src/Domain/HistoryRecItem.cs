@@ -7,6 +7,8 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Domain
     /// </summary>
     public class HistoryRecItem : BaseEntity
     {
+        public const string TableName = "FSHistoryofChanges_HistoryRecItem";
+
         public int HistoryRecId { get; set; }
         public string EntityKey { get; set; }
         public int EntityId { get; set; }

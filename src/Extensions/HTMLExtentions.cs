@@ -11,7 +11,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Extensions
 {
     public static class HTMLExtentions
     {
-        public async static Task<(string oldVal, string newVal)> PrepareHTMLTagsAsync(this HistoryRecItem historyRecItem, string storeUrl)
+        public async static Task<(string oldVal, string newVal)> PrepareHTMLTagsAsync(this HistoryRecItem historyRecItem, string storeUrl = "/")
         {
             var oldVal = "";
             var newVal = "";

@@ -8,7 +8,6 @@ using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Services.Catalog;
 using Nop.Services.Customers;
-using Nop.Services.Directory;
 using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
@@ -16,12 +15,8 @@ using Nop.Services.Messages;
 using Nop.Web.Areas.Admin.Infrastructure.Mapper.Extensions;
 using Nop.Web.Areas.Admin.Models.Catalog;
 using Nop.Web.Areas.Admin.Models.Customers;
-using Nop.Web.Areas.Admin.Models.Logging;
-using Nop.Web.Framework.Extensions;
-using Nop.Web.Framework.Factories;
 using Nop.Web.Framework.Models.Extensions;
 using Nop.Services.Stores;
-using Nop.Services.Topics;
 
 namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
 {
@@ -133,7 +128,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
                         model.EntityName = productC.Name;
                     }
                     break;
-                case "ProductManufacturers":
+                case "ProductManufacturer":
                     model.EntityUrl = "Product";
                     var productM = await _productService.GetProductByIdAsync(historyRec.EntityId);
                     if (productM != null)
@@ -162,7 +157,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
                         model.EntityName = customerR.Email;
                     }
                     break;
-                case "CustomerAddress":
+                case "Address":
                     var customer1 = await _customerService.GetCustomerByIdAsync(historyRec.EntityId);
                     if (customer1 != null)
                     {
@@ -199,7 +194,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
             searchModel.SetGridPageSize();
 
             //prepare available entity group list
-            searchModel.EntityGroupList.Add(new SelectListItem { Value = "**ALL**", Text = "**ALL**" });
+            searchModel.EntityGroupList.Add(new SelectListItem { Value = "All", Text = "**ALL**" });
             foreach (var item in PluginSettings.GetSupportEntities())
             {
                 searchModel.EntityGroupList.Add(new SelectListItem { Value = item.Name, Text = item.Name });

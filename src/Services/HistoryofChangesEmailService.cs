@@ -104,7 +104,7 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
     public virtual async Task EmailLogAsync()
     {
         await AddLogMessageAsync("EmailLog");
-        await _historyofChangesService.ClearAllLogAsync();
+        await _historyofChangesService.ClearAllLogAsync(false);
 
         var histories = await (from hr in _historyRecMaprepository.Table
                                where hr.IsSend == false
@@ -116,8 +116,8 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
 
             if (!_historyofChangesSettings.NotifyCustomer)
             {
-                histories.RemoveAll(a => a.EntityGroup.Equals("nopCustomer", StringComparison.InvariantCultureIgnoreCase));
-                histories.RemoveAll(a => a.EntityGroup.Equals("CustomerProductOrderMap", StringComparison.InvariantCultureIgnoreCase));
+                histories.RemoveAll(a => a.EntityGroup.Equals("Customer", StringComparison.InvariantCultureIgnoreCase));
+                histories.RemoveAll(a => a.EntityGroup.Equals("Address", StringComparison.InvariantCultureIgnoreCase));
 
             }
             if (!_historyofChangesSettings.NotifyCategory)
@@ -127,9 +127,9 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
             if (!_historyofChangesSettings.NotifyProduct)
             {
                 histories.RemoveAll(a => a.EntityGroup.Equals("Product", StringComparison.InvariantCultureIgnoreCase));
-                histories.RemoveAll(a => a.EntityGroup.Equals("AclRecord", StringComparison.InvariantCultureIgnoreCase));
-                histories.RemoveAll(a => a.EntityGroup.Equals("UrlRecord", StringComparison.InvariantCultureIgnoreCase));
-                histories.RemoveAll(a => a.EntityGroup.Equals("ProductAttribute", StringComparison.InvariantCultureIgnoreCase));
+                histories.RemoveAll(a => a.EntityGroup.Equals("ProductManufacturer", StringComparison.InvariantCultureIgnoreCase));
+                histories.RemoveAll(a => a.EntityGroup.Equals("ProductPicture", StringComparison.InvariantCultureIgnoreCase));
+                histories.RemoveAll(a => a.EntityGroup.Equals("ProductAttributeCombination", StringComparison.InvariantCultureIgnoreCase));
                 histories.RemoveAll(a => a.EntityGroup.Equals("ProductCategory", StringComparison.InvariantCultureIgnoreCase));
 
             }
@@ -225,9 +225,9 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
                         switch (hr.EntityGroup)
                         {
                             case "Product":
-                            case "AclRecord":
-                            case "UrlRecord":
-                            case "ProductAttribute":
+                            case "ProductManufacturer":
+                            case "ProductPicture":
+                            case "ProductAttributeCombination":
                             case "ProductCategory":
                                 var prod = await _productService.GetProductByIdAsync(hr.EntityId);
                                 if (prod != null)
@@ -271,7 +271,7 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
                         }
 
                         message.Append($"{linkTitle}");
-                        message.Append("G");
+                        message.Append("<table>");
                         message.Append("<tr>");
                         message.Append($"<th>{customerNopTitle}</th>");
                         message.Append($"<th>{customerNopGuidTitle}</th>");
