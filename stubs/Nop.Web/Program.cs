@@ -24,6 +24,7 @@ using Nop.Services.Stores;
 using Nop.Web;
 
 var builder = WebApplication.CreateBuilder(args);
+builder.Host.UseDefaultServiceProvider(options => options.ValidateScopes = false);
 var appSettings = builder.Configuration.GetSection("Nop").Get<AppSettings>() ?? new AppSettings();
 appSettings.DataPath = Path.GetFullPath(Path.Combine(builder.Environment.ContentRootPath, appSettings.DataPath));
 Directory.CreateDirectory(appSettings.DataPath);
