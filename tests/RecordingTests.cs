@@ -145,7 +145,8 @@ public class RecordingTests(TestHost host) : IClassFixture<TestHost>
         }
 
         Assert.Empty(Items("Product", product.Id, HistoryType.Update));
+        product.Price = 100m;
         await host.Get<IRepository<Product>>().UpdateAsync(product);
-        Assert.Equal(["Price=10>99"], Items("Product", product.Id, HistoryType.Update));
+        Assert.Equal(["Price=99>100"], Items("Product", product.Id, HistoryType.Update));
     }
 }
