@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Infrastructure;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -26,9 +27,23 @@ public class TestHost : IDisposable
 
     public string DataPath { get; } = Path.Combine(Path.GetTempPath(), "historyofchanges-tests", Guid.NewGuid().ToString("N"));
 
-    public HttpClient Client { get; private set; }
+    private HttpClient _client;
 
-    public T Get<T>() where T : notnull => _scope.ServiceProvider.GetRequiredService<T>();
+    //a host started later in the same test class took over the engine context
+    public HttpClient Client
+    {
+        get
+        {
+            EngineContext.Current.Initialize(_factory.Services);
+            return _client;
+        }
+    }
+
+    public T Get<T>() where T : notnull
+    {
+        EngineContext.Current.Initialize(_factory.Services);
+        return _scope.ServiceProvider.GetRequiredService<T>();
+    }
 
     private void Start()
     {
@@ -38,7 +53,7 @@ public class TestHost : IDisposable
             foreach (var (key, value) in _settings)
                 builder.UseSetting(key, value);
         });
-        Client = _factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        _client = _factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
         _scope = _factory.Services.CreateScope();
 
         //the tasks that are due at start run first

@@ -48,7 +48,7 @@ namespace Nop.Core
     /// <summary>Answers from the current request, else from the store's URL with empty values.</summary>
     public class WebHelper(IHttpContextAccessor httpContextAccessor, Configuration.AppSettings appSettings) : IWebHelper
     {
-        private HttpRequest Request => httpContextAccessor.HttpContext?.Request;
+        private HttpRequest Request => httpContextAccessor.HttpContext?.Request is { Host.HasValue: true } request ? request : null;
 
         public string GetStoreHost(bool useSsl) =>
             Request == null ? appSettings.StoreUrl : $"{Request.Scheme}://{Request.Host}{Request.PathBase}/";

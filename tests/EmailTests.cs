@@ -1,0 +1,86 @@
+using MelveVo.Plugin.Misc.HistoryofChanges;
+using MelveVo.Plugin.Misc.HistoryofChanges.Domain;
+using MelveVo.Plugin.Misc.HistoryofChanges.Services;
+using Nop.Core.Domain.Catalog;
+using Nop.Data;
+using Nop.Services.Configuration;
+
+namespace HistoryofChanges.Tests;
+
+public class EmailTests(TestHost host) : IClassFixture<TestHost>
+{
+    private static async Task ChangeSettingsAsync(TestHost target, Action<HistoryofChangesSettings> change)
+    {
+        var settingService = target.Get<ISettingService>();
+        var settings = await settingService.LoadSettingAsync<HistoryofChangesSettings>();
+        change(settings);
+        await settingService.SaveSettingAsync(settings);
+    }
+
+    private Task<HttpResponseMessage> PressNotifyAsync() => host.Client.PostAsync("/Admin/HistoryofChanges/Configure",
+        new FormUrlEncodedContent(new Dictionary<string, string> { ["notifyadminbyemail"] = "" }));
+
+    [Fact]
+    public async Task NotifyButtonQueuesOneEmailPerAdminAddressAndMarksTheRecordsSent()
+    {
+        await ChangeSettingsAsync(host, s => { s.NotifyProduct = true; s.AdminEmails = "anna@store.example,ben@store.example"; });
+        var product = new Product { Name = "Kettle", Price = 30m };
+        await host.Get<IRepository<Product>>().InsertAsync(product);
+        var queued = host.Scalar("SELECT COUNT(*) FROM QueuedEmail");
+
+        (await PressNotifyAsync()).EnsureSuccessStatusCode();
+
+        var emails = host.Rows("SELECT \"To\", \"From\", Subject, Body FROM QueuedEmail WHERE Id > @p0 ORDER BY \"To\"", queued);
+        Assert.Equal(["anna@store.example", "ben@store.example"], emails.Select(e => e.Split('|')[0]));
+        Assert.All(emails, e => Assert.StartsWith("store@store.example|History of Changes|", e.Split('|', 2)[1]));
+        Assert.Contains($"<a href=\"http://127.0.0.1:5000/Admin/Product/Edit/{product.Id}\">Kettle</a><table><tr><th>Entity</th><th>Old value</th>", emails[0]);
+        Assert.Contains("<tr><td>Product</td><td></br></br>", emails[0]);
+        Assert.EndsWith("</tr></table>", emails[0]);
+        Assert.Equal(0, host.Scalar("SELECT COUNT(*) FROM FSHistoryofChanges_HistoryRec WHERE EntityGroup = 'Product' AND IsSend = 0"));
+
+        (await PressNotifyAsync()).EnsureSuccessStatusCode();
+        Assert.Equal(queued + 2, host.Scalar("SELECT COUNT(*) FROM QueuedEmail"));
+    }
+
+    [Fact]
+    public async Task GroupWhoseNotifyIsOffStaysOutAndUnsent()
+    {
+        await ChangeSettingsAsync(host, s => { s.NotifyManufacturer = false; s.AdminEmails = "anna@store.example"; });
+        var manufacturer = new Manufacturer { Name = "Acme", DisplayOrder = 1 };
+        await host.Get<IRepository<Manufacturer>>().InsertAsync(manufacturer);
+        var queued = host.Scalar("SELECT COUNT(*) FROM QueuedEmail");
+
+        await host.Get<IHistoryofChangesEmailService>().EmailLogAsync();
+
+        Assert.Equal(queued, host.Scalar("SELECT COUNT(*) FROM QueuedEmail"));
+        Assert.Equal(1, host.Scalar("SELECT COUNT(*) FROM FSHistoryofChanges_HistoryRec WHERE EntityGroup = 'Manufacturer' AND EntityId = @p0 AND IsSend = 0", manufacturer.Id));
+    }
+
+    [Fact]
+    public async Task HostLoopRunsTheTaskThatEmailsTheChanges()
+    {
+        await ChangeSettingsAsync(host, s => { s.NotifyCategory = true; s.AdminEmails = "anna@store.example"; });
+        var category = new Category { Name = "Kitchen" };
+        await host.Get<IRepository<Category>>().InsertAsync(category);
+
+        host.Execute("UPDATE ScheduleTask SET LastStartUtc = NULL");
+        for (var i = 0; i < 100 && host.Scalar("SELECT COUNT(*) FROM FSHistoryofChanges_HistoryRec WHERE EntityGroup = 'Category' AND IsSend = 0") > 0; i++)
+            Thread.Sleep(100);
+
+        Assert.Equal(1, host.Scalar("SELECT COUNT(*) FROM QueuedEmail WHERE Body LIKE @p0", $"%Admin/Category/Edit/{category.Id}\">Kitchen</a>%"));
+    }
+
+    [Fact]
+    public async Task EmailingFirstRemovesRecordsPastTheRetentionDaysAndCount()
+    {
+        using var target = new TestHost();
+        await ChangeSettingsAsync(target, s => s.MaximumRecords = 2);
+        var service = target.Get<IHistoryofChangesService>();
+        foreach (var days in new[] { 90, 30, 20, 10 })
+            await service.InsertHistoryRecAsync(new HistoryRec { EntityGroup = "Product", EntityId = days, CreatedOnUtc = DateTime.UtcNow.AddDays(-days) });
+
+        await target.Get<IHistoryofChangesEmailService>().EmailLogAsync();
+
+        Assert.Equal(["10", "20"], target.Rows("SELECT EntityId FROM FSHistoryofChanges_HistoryRec ORDER BY EntityId"));
+    }
+}
