@@ -63,11 +63,12 @@ public class EmailTests(TestHost host) : IClassFixture<TestHost>
         var category = new Category { Name = "Kitchen" };
         await host.Get<IRepository<Category>>().InsertAsync(category);
 
-        host.Execute("UPDATE ScheduleTask SET LastStartUtc = NULL");
-        for (var i = 0; i < 100 && host.Scalar("SELECT COUNT(*) FROM FSHistoryofChanges_HistoryRec WHERE EntityGroup = 'Category' AND IsSend = 0") > 0; i++)
+        host.Execute("UPDATE ScheduleTask SET LastStartUtc = NULL, LastEndUtc = NULL");
+        for (var i = 0; i < 100 && host.Scalar("SELECT COUNT(*) FROM ScheduleTask WHERE LastEndUtc IS NULL") > 0; i++)
             Thread.Sleep(100);
 
         Assert.Equal(1, host.Scalar("SELECT COUNT(*) FROM QueuedEmail WHERE Body LIKE @p0", $"%Admin/Category/Edit/{category.Id}\">Kitchen</a>%"));
+        Assert.Equal(1, host.Scalar("SELECT IsSend FROM FSHistoryofChanges_HistoryRec WHERE EntityGroup = 'Category' AND EntityId = @p0", category.Id));
     }
 
     [Fact]
