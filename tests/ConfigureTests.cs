@@ -1,8 +1,6 @@
 using System.Net;
-using MelveVo.Plugin.Misc.HistoryofChanges;
 using Nop.Core.Domain.Catalog;
 using Nop.Data;
-using Nop.Services.Configuration;
 
 namespace HistoryofChanges.Tests;
 
@@ -42,10 +40,7 @@ public class ConfigureTests(TestHost host) : IClassFixture<TestHost>
     [Fact]
     public async Task DebugLogFillsDownloadsAndClears()
     {
-        var settingService = host.Get<ISettingService>();
-        var settings = await settingService.LoadSettingAsync<HistoryofChangesSettings>();
-        settings.showDebugInfo = true;
-        await settingService.SaveSettingAsync(settings);
+        await host.ChangeSettingsAsync(s => s.showDebugInfo = true);
 
         var product = new Product { Name = "Clock", Price = 5m };
         await host.Get<IRepository<Product>>().InsertAsync(product);

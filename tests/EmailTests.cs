@@ -1,29 +1,19 @@
-using MelveVo.Plugin.Misc.HistoryofChanges;
 using MelveVo.Plugin.Misc.HistoryofChanges.Domain;
 using MelveVo.Plugin.Misc.HistoryofChanges.Services;
 using Nop.Core.Domain.Catalog;
 using Nop.Data;
-using Nop.Services.Configuration;
 
 namespace HistoryofChanges.Tests;
 
 public class EmailTests(TestHost host) : IClassFixture<TestHost>
 {
-    private static async Task ChangeSettingsAsync(TestHost target, Action<HistoryofChangesSettings> change)
-    {
-        var settingService = target.Get<ISettingService>();
-        var settings = await settingService.LoadSettingAsync<HistoryofChangesSettings>();
-        change(settings);
-        await settingService.SaveSettingAsync(settings);
-    }
-
     private Task<HttpResponseMessage> PressNotifyAsync() => host.Client.PostAsync("/Admin/HistoryofChanges/Configure",
         new FormUrlEncodedContent(new Dictionary<string, string> { ["notifyadminbyemail"] = "" }));
 
     [Fact]
     public async Task NotifyButtonQueuesOneEmailPerAdminAddressAndMarksTheRecordsSent()
     {
-        await ChangeSettingsAsync(host, s => { s.NotifyProduct = true; s.AdminEmails = "anna@store.example,ben@store.example"; });
+        await host.ChangeSettingsAsync(s => { s.NotifyProduct = true; s.AdminEmails = "anna@store.example,ben@store.example"; });
         var product = new Product { Name = "Kettle", Price = 30m };
         await host.Get<IRepository<Product>>().InsertAsync(product);
         var queued = host.Scalar("SELECT COUNT(*) FROM QueuedEmail");
@@ -45,7 +35,7 @@ public class EmailTests(TestHost host) : IClassFixture<TestHost>
     [Fact]
     public async Task GroupWhoseNotifyIsOffStaysOutAndUnsent()
     {
-        await ChangeSettingsAsync(host, s => { s.NotifyManufacturer = false; s.AdminEmails = "anna@store.example"; });
+        await host.ChangeSettingsAsync(s => { s.NotifyManufacturer = false; s.AdminEmails = "anna@store.example"; });
         var manufacturer = new Manufacturer { Name = "Acme", DisplayOrder = 1 };
         await host.Get<IRepository<Manufacturer>>().InsertAsync(manufacturer);
         var queued = host.Scalar("SELECT COUNT(*) FROM QueuedEmail");
@@ -59,7 +49,7 @@ public class EmailTests(TestHost host) : IClassFixture<TestHost>
     [Fact]
     public async Task HostLoopRunsTheTaskThatEmailsTheChanges()
     {
-        await ChangeSettingsAsync(host, s => { s.NotifyCategory = true; s.AdminEmails = "anna@store.example"; });
+        await host.ChangeSettingsAsync(s => { s.NotifyCategory = true; s.AdminEmails = "anna@store.example"; });
         var category = new Category { Name = "Kitchen" };
         await host.Get<IRepository<Category>>().InsertAsync(category);
 
@@ -75,7 +65,7 @@ public class EmailTests(TestHost host) : IClassFixture<TestHost>
     public async Task EmailingFirstRemovesRecordsPastTheRetentionDaysAndCount()
     {
         using var target = new TestHost();
-        await ChangeSettingsAsync(target, s => s.MaximumRecords = 2);
+        await target.ChangeSettingsAsync(s => s.MaximumRecords = 2);
         var service = target.Get<IHistoryofChangesService>();
         foreach (var days in new[] { 90, 30, 20, 10 })
             await service.InsertHistoryRecAsync(new HistoryRec { EntityGroup = "Product", EntityId = days, CreatedOnUtc = DateTime.UtcNow.AddDays(-days) });

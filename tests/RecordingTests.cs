@@ -8,7 +8,6 @@ using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Localization;
 using Nop.Data;
-using Nop.Services.Configuration;
 
 namespace HistoryofChanges.Tests;
 
@@ -25,14 +24,6 @@ public class RecordingTests(TestHost host) : IClassFixture<TestHost>
         "SELECT i.EntityKey || '=' || IFNULL(i.OldValue, '') || '>' || IFNULL(i.NewValue, '') FROM FSHistoryofChanges_HistoryRec r " +
         "JOIN FSHistoryofChanges_HistoryRecItem i ON i.HistoryRecId = r.Id WHERE r.EntityGroup = @p0 AND r.EntityId = @p1 AND r.HistoryTypeId = @p2 ORDER BY i.Id",
         entityGroup, entityId, (int)historyType);
-
-    private async Task ChangeSettingsAsync(Action<HistoryofChangesSettings> change)
-    {
-        var settingService = host.Get<ISettingService>();
-        var settings = await settingService.LoadSettingAsync<HistoryofChangesSettings>();
-        change(settings);
-        await settingService.SaveSettingAsync(settings);
-    }
 
     [Fact]
     public async Task ProductPriceUpdateGivesOneRecordWithOldAndNewPrice()
@@ -64,7 +55,7 @@ public class RecordingTests(TestHost host) : IClassFixture<TestHost>
         var category = new Category { Name = "Lights", DisplayOrder = 1 };
         await host.Get<IRepository<Category>>().InsertAsync(category);
 
-        await ChangeSettingsAsync(s => s.LoggingProduct = false);
+        await host.ChangeSettingsAsync(s => s.LoggingProduct = false);
         product.Price = 20m;
         category.DisplayOrder = 2;
         await host.Get<IRepository<Product>>().UpdateAsync(product);
@@ -72,10 +63,10 @@ public class RecordingTests(TestHost host) : IClassFixture<TestHost>
         Assert.Empty(Items("Product", product.Id, HistoryType.Update));
         Assert.Equal(["DisplayOrder=1>2"], Items("Category", category.Id, HistoryType.Update));
 
-        await ChangeSettingsAsync(s => { s.LoggingProduct = true; s.Enabled = false; });
+        await host.ChangeSettingsAsync(s => { s.LoggingProduct = true; s.Enabled = false; });
         category.DisplayOrder = 3;
         await host.Get<IRepository<Category>>().UpdateAsync(category);
-        await ChangeSettingsAsync(s => s.Enabled = true);
+        await host.ChangeSettingsAsync(s => s.Enabled = true);
         Assert.Equal(["DisplayOrder=1>2"], Items("Category", category.Id, HistoryType.Update));
     }
 

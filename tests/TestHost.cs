@@ -1,8 +1,10 @@
+using MelveVo.Plugin.Misc.HistoryofChanges;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Infrastructure;
+using Nop.Services.Configuration;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -66,6 +68,14 @@ public class TestHost : IDisposable
         _scope.Dispose();
         _factory.Dispose();
         Start();
+    }
+
+    public async Task ChangeSettingsAsync(Action<HistoryofChangesSettings> change)
+    {
+        var settingService = Get<ISettingService>();
+        var settings = await settingService.LoadSettingAsync<HistoryofChangesSettings>();
+        change(settings);
+        await settingService.SaveSettingAsync(settings);
     }
 
     private SqliteConnection Open(string sql, object[] values, out SqliteCommand command)
