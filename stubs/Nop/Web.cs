@@ -31,14 +31,10 @@ namespace Nop.Web.Framework.Models
     public record BaseSearchModel : BaseNopModel
     {
         public int Page { get; set; } = 1;
-        public int PageSize { get; set; }
+        public int PageSize { get; set; } = 15;
         public int Draw { get; set; }
 
-        public void SetGridPageSize(int pageSize = 15)
-        {
-            Page = Math.Max(Page, 1);
-            PageSize = PageSize > 0 ? PageSize : pageSize;
-        }
+        public void SetGridPageSize(int pageSize = 15) => PageSize = pageSize;
     }
 
     public abstract record BasePagedListModel<T> : BaseNopModel where T : BaseNopModel
