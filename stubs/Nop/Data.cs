@@ -272,8 +272,7 @@ namespace Nop.Data.Migrations
     public enum MigrationProcessType
     {
         NoMatter,
-        Installation,
-        Update
+        Installation
     }
 
     public class NopMigrationAttribute : MigrationAttribute

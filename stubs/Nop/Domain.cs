@@ -173,8 +173,7 @@ namespace Nop.Core.Domain.Messages
 
     public enum QueuedEmailPriority
     {
-        Low = 0,
-        High = 5
+        Low = 0
     }
 
     public class QueuedEmail : BaseEntity
@@ -187,7 +186,6 @@ namespace Nop.Core.Domain.Messages
         public string Subject { get; set; }
         public string Body { get; set; }
         public DateTime CreatedOnUtc { get; set; }
-        public DateTime? SentOnUtc { get; set; }
         public int EmailAccountId { get; set; }
 
         public QueuedEmailPriority Priority
