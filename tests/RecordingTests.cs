@@ -43,7 +43,7 @@ public class RecordingTests(TestHost host) : IClassFixture<TestHost>
         Assert.Contains("StockQuantity=>3", Items("Product", product.Id, HistoryType.Insert));
         Assert.Contains($"Id=>{product.Id}", Items("Product", product.Id, HistoryType.Insert));
 
-        await host.Get<IRepository<Product>>().DeleteAsync(product);
+        await host.Get<IRepository<Product>>().DeleteAsync([product]);
         Assert.Contains("StockQuantity=3>", Items("Product", product.Id, HistoryType.Deleted));
         Assert.Equal(18, Items("Product", product.Id, HistoryType.Deleted).Count);
     }

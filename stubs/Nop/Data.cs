@@ -50,44 +50,32 @@ namespace Nop.Data
         public virtual async Task<TEntity> GetByIdAsync(int? id) =>
             id == null ? null : await Table.Where(e => e.Id == id).FirstOrDefaultAsync();
 
-        public virtual async Task InsertAsync(TEntity entity, bool publishEvent = true)
-        {
-            await _dataProvider.InsertEntityAsync(entity);
-            if (publishEvent)
-                await _eventPublisher.PublishAsync(new EntityInsertedEvent<TEntity>(entity));
-        }
-
-        public virtual async Task InsertAsync(IList<TEntity> entities, bool publishEvent = true)
+        //both overloads go through this, not through the overrides of a derived repository
+        private async Task ChangeAsync(IEnumerable<TEntity> entities, Func<TEntity, Task> change, Func<TEntity, Task> publish)
         {
             foreach (var entity in entities)
-                await InsertAsync(entity, publishEvent);
+            {
+                await change(entity);
+                if (publish != null)
+                    await publish(entity);
+            }
         }
 
-        public virtual async Task UpdateAsync(TEntity entity, bool publishEvent = true)
-        {
-            await _dataProvider.UpdateEntityAsync(entity);
-            if (publishEvent)
-                await _eventPublisher.PublishAsync(new EntityUpdatedEvent<TEntity>(entity));
-        }
+        private Task InsertCoreAsync(IEnumerable<TEntity> entities, bool publishEvent) => ChangeAsync(entities, _dataProvider.InsertEntityAsync,
+            publishEvent ? e => _eventPublisher.PublishAsync(new EntityInsertedEvent<TEntity>(e)) : null);
 
-        public virtual async Task UpdateAsync(IList<TEntity> entities, bool publishEvent = true)
-        {
-            foreach (var entity in entities)
-                await UpdateAsync(entity, publishEvent);
-        }
+        private Task UpdateCoreAsync(IEnumerable<TEntity> entities, bool publishEvent) => ChangeAsync(entities, _dataProvider.UpdateEntityAsync,
+            publishEvent ? e => _eventPublisher.PublishAsync(new EntityUpdatedEvent<TEntity>(e)) : null);
 
-        public virtual async Task DeleteAsync(TEntity entity, bool publishEvent = true)
-        {
-            await _dataProvider.DeleteEntityAsync(entity);
-            if (publishEvent)
-                await _eventPublisher.PublishAsync(new EntityDeletedEvent<TEntity>(entity));
-        }
+        private Task DeleteCoreAsync(IEnumerable<TEntity> entities, bool publishEvent) => ChangeAsync(entities, _dataProvider.DeleteEntityAsync,
+            publishEvent ? e => _eventPublisher.PublishAsync(new EntityDeletedEvent<TEntity>(e)) : null);
 
-        public virtual async Task DeleteAsync(IList<TEntity> entities, bool publishEvent = true)
-        {
-            foreach (var entity in entities)
-                await DeleteAsync(entity, publishEvent);
-        }
+        public virtual Task InsertAsync(TEntity entity, bool publishEvent = true) => InsertCoreAsync([entity], publishEvent);
+        public virtual Task InsertAsync(IList<TEntity> entities, bool publishEvent = true) => InsertCoreAsync(entities, publishEvent);
+        public virtual Task UpdateAsync(TEntity entity, bool publishEvent = true) => UpdateCoreAsync([entity], publishEvent);
+        public virtual Task UpdateAsync(IList<TEntity> entities, bool publishEvent = true) => UpdateCoreAsync(entities, publishEvent);
+        public virtual Task DeleteAsync(TEntity entity, bool publishEvent = true) => DeleteCoreAsync([entity], publishEvent);
+        public virtual Task DeleteAsync(IList<TEntity> entities, bool publishEvent = true) => DeleteCoreAsync(entities, publishEvent);
 
         public virtual Task TruncateAsync(bool resetIdentity = false) => _dataProvider.TruncateAsync<TEntity>(resetIdentity);
     }
