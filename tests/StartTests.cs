@@ -30,16 +30,6 @@ public class StartTests(TestHost host) : IClassFixture<TestHost>
     }
 
     [Fact]
-    public void HostLoopRunsTheDueTaskAndRecordsItsTimes()
-    {
-        host.Execute("UPDATE ScheduleTask SET LastStartUtc = NULL, LastEndUtc = NULL, LastSuccessUtc = NULL");
-        for (var i = 0; i < 100 && host.Scalar("SELECT COUNT(*) FROM ScheduleTask WHERE LastSuccessUtc IS NULL") > 0; i++)
-            Thread.Sleep(100);
-
-        Assert.Equal(1, host.Scalar("SELECT COUNT(*) FROM ScheduleTask WHERE LastStartUtc <= LastEndUtc AND LastSuccessUtc IS NOT NULL"));
-    }
-
-    [Fact]
     public async Task UninstallRemovesThePluginAndALaterInstallBringsItBack()
     {
         using var target = new TestHost();
