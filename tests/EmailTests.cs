@@ -1,6 +1,7 @@
 using MelveVo.Plugin.Misc.HistoryofChanges.Domain;
 using MelveVo.Plugin.Misc.HistoryofChanges.Services;
 using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Customers;
 using Nop.Data;
 
 namespace HistoryofChanges.Tests;
@@ -13,9 +14,12 @@ public class EmailTests(TestHost host) : IClassFixture<TestHost>
     [Fact]
     public async Task NotifyButtonQueuesOneEmailPerAdminAddressAndMarksTheRecordsSent()
     {
-        await host.ChangeSettingsAsync(s => { s.NotifyProduct = true; s.AdminEmails = "anna@store.example,ben@store.example"; });
+        await host.ChangeSettingsAsync(s => { s.NotifyProduct = s.NotifyCustomer = true; s.AdminEmails = "anna@store.example,ben@store.example"; });
         var product = new Product { Name = "Kettle", Price = 30m };
         await host.Get<IRepository<Product>>().InsertAsync(product);
+        var customer = new Customer { Email = "jane@store.example" };
+        await host.Get<IRepository<Customer>>().InsertAsync(customer);
+        await host.Get<IHistoryofChangesService>().InsertHistoryRecAsync(new HistoryRec { EntityGroup = "Address", EntityId = customer.Id, CreatedOnUtc = DateTime.UtcNow });
         var queued = host.Scalar("SELECT COUNT(*) FROM QueuedEmail");
 
         (await PressNotifyAsync()).EnsureSuccessStatusCode();
@@ -25,6 +29,7 @@ public class EmailTests(TestHost host) : IClassFixture<TestHost>
         Assert.All(emails, e => Assert.StartsWith("store@store.example|History of Changes|", e.Split('|', 2)[1]));
         Assert.Contains($"<a href=\"http://127.0.0.1:5000/Admin/Product/Edit/{product.Id}\">Kettle</a><table><tr><th>Entity</th><th>Old value</th>", emails[0]);
         Assert.Contains("<tr><td>Product</td><td></br></br>", emails[0]);
+        Assert.Contains($"- Customer / <a href=\"http://127.0.0.1:5000/Admin/Customer/Edit/{customer.Id}\">jane@store.example</a><table><tr><th>Entity</th><th>Old value</th><th>New value</th><th>Date</th></tr><tr><td>Address</td>", emails[0]);
         Assert.EndsWith("</tr></table>", emails[0]);
         Assert.Equal(0, host.Scalar("SELECT COUNT(*) FROM FSHistoryofChanges_HistoryRec WHERE EntityGroup = 'Product' AND IsSend = 0"));
 

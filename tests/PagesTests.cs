@@ -3,6 +3,7 @@ using System.Text.Json;
 using MelveVo.Plugin.Misc.HistoryofChanges.Domain;
 using MelveVo.Plugin.Misc.HistoryofChanges.Services;
 using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Media;
 using Nop.Data;
 
@@ -47,15 +48,24 @@ public class PagesTests(TestHost host) : IClassFixture<TestHost>
     }
 
     [Fact]
-    public async Task AllOptionListsEveryGroup()
+    public async Task AllOptionListsEveryGroupAndPicturesCombinationsAndAddressesLinkTheirProductOrCustomer()
     {
-        await InsertProductAsync("Bowl");
+        var product = await InsertProductAsync("Bowl");
         await host.Get<IRepository<Category>>().InsertAsync(new Category { Name = "Decor" });
+        var customer = new Customer { Email = "jane@store.example" };
+        await host.Get<IRepository<Customer>>().InsertAsync(customer);
+        foreach (var (group, id) in new[] { ("ProductPicture", product.Id), ("ProductAttributeCombination", product.Id), ("Address", customer.Id) })
+            await host.Get<IHistoryofChangesService>().InsertHistoryRecAsync(new HistoryRec { EntityGroup = group, EntityId = id, CreatedOnUtc = DateTime.UtcNow });
 
-        var groups = Records(await PostAsync("/Admin/HistoryofChanges/ListLogs", new() { ["EntityGroup"] = "All", ["PageSize"] = "1000" }))
-            .Select(r => r.Split(' ')[0]).Distinct().ToList();
+        var list = await PostAsync("/Admin/HistoryofChanges/ListLogs", new() { ["EntityGroup"] = "All", ["PageSize"] = "1000" });
+        var groups = Records(list).Select(r => r.Split(' ')[0]).Distinct().ToList();
         Assert.Contains("Product", groups);
         Assert.Contains("Category", groups);
+        var linked = list.GetProperty("data").EnumerateArray()
+            .Select(r => $"{r.GetProperty("entityGroup")} {r.GetProperty("entityId")} {r.GetProperty("entityName")} {r.GetProperty("entityUrl")}").ToList();
+        Assert.Contains($"ProductPicture {product.Id} Bowl Product", linked);
+        Assert.Contains($"ProductAttributeCombination {product.Id} Bowl Product", linked);
+        Assert.Contains($"Address {customer.Id} jane@store.example Customer", linked);
     }
 
     [Fact]

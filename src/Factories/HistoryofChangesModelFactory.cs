@@ -129,6 +129,8 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
                     }
                     break;
                 case "ProductManufacturer":
+                case "ProductPicture":
+                case "ProductAttributeCombination":
                     model.EntityUrl = "Product";
                     var productM = await _productService.GetProductByIdAsync(historyRec.EntityId);
                     if (productM != null)
@@ -158,6 +160,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
                     }
                     break;
                 case "Address":
+                    model.EntityUrl = "Customer";
                     var customer1 = await _customerService.GetCustomerByIdAsync(historyRec.EntityId);
                     if (customer1 != null)
                     {

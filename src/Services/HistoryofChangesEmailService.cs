@@ -259,6 +259,7 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
                                 break;
                             case "Customer":
                             case "CustomerRole":
+                            case "Address":
                                 var customer = await _customerService.GetCustomerByIdAsync(hr.EntityId);
                                 if (customer != null)
                                 {
