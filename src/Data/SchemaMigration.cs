@@ -45,10 +45,10 @@ public class SchemaMigration : Migration
         if (Schema.Table(AuditProperty.TableName).Exists())
             Delete.Table(AuditProperty.TableName);
 
-        if (Schema.Table(HistoryRec.TableName).Exists())
-            Delete.Table(HistoryRec.TableName);
-
         if (Schema.Table(HistoryRecItem.TableName).Exists())
             Delete.Table(HistoryRecItem.TableName);
+
+        if (Schema.Table(HistoryRec.TableName).Exists())
+            Delete.Table(HistoryRec.TableName);
     }
 }
