@@ -97,7 +97,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
             Version = 300
         });
 
-        var auditPropertyMaprepository = EngineContext.Current.Resolve<IRepository<AuditProperty>>();
+        var auditPropertyRepository = EngineContext.Current.Resolve<IRepository<AuditProperty>>();
 
         var list = new List<string>
         {
@@ -123,7 +123,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
         foreach (var item in list)
         {
-            await auditPropertyMaprepository.InsertAsync(new AuditProperty
+            await auditPropertyRepository.InsertAsync(new AuditProperty
             {
                 Property = "Product." + item
             });
@@ -145,7 +145,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
         foreach (var item in list)
         {
-            await auditPropertyMaprepository.InsertAsync(new AuditProperty
+            await auditPropertyRepository.InsertAsync(new AuditProperty
             {
                 Property = "Category." + item
             });
@@ -161,7 +161,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
         foreach (var item in list)
         {
-            await auditPropertyMaprepository.InsertAsync(new AuditProperty
+            await auditPropertyRepository.InsertAsync(new AuditProperty
             {
                 Property = "Manufacturer." + item
             });
@@ -177,7 +177,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
         foreach (var item in list)
         {
-            await auditPropertyMaprepository.InsertAsync(new AuditProperty
+            await auditPropertyRepository.InsertAsync(new AuditProperty
             {
                 Property = "Customer." + item
             });
@@ -195,7 +195,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
         foreach (var item in list)
         {
-            await auditPropertyMaprepository.InsertAsync(new AuditProperty
+            await auditPropertyRepository.InsertAsync(new AuditProperty
             {
                 Property = "Address(BillingAddress)." + item
             });
@@ -213,7 +213,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
         foreach (var item in list)
         {
-            await auditPropertyMaprepository.InsertAsync(new AuditProperty
+            await auditPropertyRepository.InsertAsync(new AuditProperty
             {
                 Property = "Address(ShippingAddress)." + item
             });
@@ -227,7 +227,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
         foreach (var item in list)
         {
-            await auditPropertyMaprepository.InsertAsync(new AuditProperty
+            await auditPropertyRepository.InsertAsync(new AuditProperty
             {
                 Property = "ProductCategory." + item
             });
@@ -241,7 +241,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
         foreach (var item in list)
         {
-            await auditPropertyMaprepository.InsertAsync(new AuditProperty
+            await auditPropertyRepository.InsertAsync(new AuditProperty
             {
                 Property = "ProductManufacturer." + item
             });
@@ -255,7 +255,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
         foreach (var item in list)
         {
-            await auditPropertyMaprepository.InsertAsync(new AuditProperty
+            await auditPropertyRepository.InsertAsync(new AuditProperty
             {
                 Property = "ProductPicture." + item
             });
@@ -268,7 +268,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
         foreach (var item in list)
         {
-            await auditPropertyMaprepository.InsertAsync(new AuditProperty
+            await auditPropertyRepository.InsertAsync(new AuditProperty
             {
                 Property = "ProductAttributeCombination." + item
             });
@@ -334,7 +334,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
         {
             if (historyofChangesSettings.Version < 302)
             {
-                var auditPropertyMaprepository = EngineContext.Current.Resolve<IRepository<AuditProperty>>();
+                var auditPropertyRepository = EngineContext.Current.Resolve<IRepository<AuditProperty>>();
 
                 var list = new List<string>
                 {
@@ -348,7 +348,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
                 foreach (var item in list)
                 {
-                    await auditPropertyMaprepository.InsertAsync(new AuditProperty
+                    await auditPropertyRepository.InsertAsync(new AuditProperty
                     {
                         Property = "Product." + item
                     });

@@ -33,7 +33,7 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
 {
     #region Feelds
 
-    private readonly IRepository<HistoryRec> _historyRecMaprepository;
+    private readonly IRepository<HistoryRec> _historyRecRepository;
     private readonly IHistoryofChangesService _historyofChangesService;
     private readonly IEmailAccountService _emailAccountService;
     private readonly IQueuedEmailService _queuedEmailService;
@@ -55,7 +55,7 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
 
     public HistoryofChangesEmailService
     (
-        IRepository<HistoryRec> historyRecMaprepository
+        IRepository<HistoryRec> historyRecRepository
         , IHistoryofChangesService historyofChangesService
         ,IEmailAccountService emailAccountService
         , IQueuedEmailService queuedEmailService
@@ -70,7 +70,7 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
         , ILocalizationService localizationService 
     )
     {
-        _historyRecMaprepository = historyRecMaprepository;
+        _historyRecRepository = historyRecRepository;
         _historyofChangesService = historyofChangesService;
         _emailAccountService = emailAccountService;
         _queuedEmailService = queuedEmailService;
@@ -106,7 +106,7 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
         await AddLogMessageAsync("EmailLog");
         await _historyofChangesService.ClearAllLogAsync(false);
 
-        var histories = await (from hr in _historyRecMaprepository.Table
+        var histories = await (from hr in _historyRecRepository.Table
                                where hr.IsSend == false
                                orderby hr.EntityGroup, hr.EntityId, hr.CreatedOnUtc descending 
                                select hr).ToListAsync();

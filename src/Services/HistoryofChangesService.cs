@@ -12,9 +12,9 @@ public class HistoryofChangesService : IHistoryofChangesService
 {
     #region Fields
 
-    private readonly IRepository<HistoryRec> _historyRecMaprepository;
-    private readonly IRepository<HistoryRecItem> _historyRecItemMaprepository;
-    private readonly IRepository<AuditProperty> _auditPropertyMaprepository;
+    private readonly IRepository<HistoryRec> _historyRecRepository;
+    private readonly IRepository<HistoryRecItem> _historyRecItemRepository;
+    private readonly IRepository<AuditProperty> _auditPropertyRepository;
 
     private readonly HistoryofChangesSettings _historyofChangesSettings;
 
@@ -22,14 +22,14 @@ public class HistoryofChangesService : IHistoryofChangesService
 
     #region Ctor
 
-    public HistoryofChangesService(IRepository<HistoryRec> historyRecMaprepository,
-        IRepository<HistoryRecItem> historyRecItemMaprepository,
-        IRepository<AuditProperty> auditPropertyMaprepository,
+    public HistoryofChangesService(IRepository<HistoryRec> historyRecRepository,
+        IRepository<HistoryRecItem> historyRecItemRepository,
+        IRepository<AuditProperty> auditPropertyRepository,
         HistoryofChangesSettings historyofChangesSettings)
     {
-        _historyRecMaprepository = historyRecMaprepository;
-        _historyRecItemMaprepository = historyRecItemMaprepository;
-        _auditPropertyMaprepository = auditPropertyMaprepository;
+        _historyRecRepository = historyRecRepository;
+        _historyRecItemRepository = historyRecItemRepository;
+        _auditPropertyRepository = auditPropertyRepository;
 
         _historyofChangesSettings = historyofChangesSettings;
     }
@@ -53,7 +53,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         DateTime? createdOnTo = null, string entityGroup = "",
         int? entityId = null, int pageIndex = 0, int pageSize = int.MaxValue, string? ipAddress = null)
     {
-        var historyRecs = _historyRecMaprepository.Table;
+        var historyRecs = _historyRecRepository.Table;
 
         if (!string.IsNullOrEmpty(ipAddress))
             historyRecs = historyRecs.Where(ar => ar.IpAddress.Contains(ipAddress));
@@ -101,7 +101,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (historyRec == null)
             throw new ArgumentNullException(nameof(historyRec));
 
-        await _historyRecMaprepository.InsertAsync(historyRec, false);
+        await _historyRecRepository.InsertAsync(historyRec, false);
     }
 
     /// <summary>
@@ -114,7 +114,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (historyRecId == 0)
             return null;
 
-        return await _historyRecMaprepository.GetByIdAsync(historyRecId);
+        return await _historyRecRepository.GetByIdAsync(historyRecId);
     }
 
     /// <summary>
@@ -126,7 +126,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (historyRec == null)
             throw new ArgumentNullException(nameof(historyRec));
 
-        await _historyRecMaprepository.UpdateAsync(historyRec, false);
+        await _historyRecRepository.UpdateAsync(historyRec, false);
     }
 
     /// <summary>
@@ -138,7 +138,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (historyRec == null)
             throw new ArgumentNullException(nameof(historyRec));
 
-        await _historyRecMaprepository.DeleteAsync(historyRec, false);
+        await _historyRecRepository.DeleteAsync(historyRec, false);
     }
 
     /// <summary>
@@ -149,34 +149,34 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (clearalldata)
         {
             //we use the "Truncate" method because it'll be faster.
-            await _historyRecItemMaprepository.TruncateAsync(true);
+            await _historyRecItemRepository.TruncateAsync(true);
 
-            var query = from hs in _historyRecMaprepository.Table
+            var query = from hs in _historyRecRepository.Table
                         select hs;
             var historyRecs = await query.ToListAsync();
-            await _historyRecMaprepository.DeleteAsync(historyRecs, false);
+            await _historyRecRepository.DeleteAsync(historyRecs, false);
         }
         else
         {
             //clear old Log
-            var allrecords = await _historyRecMaprepository.Table
+            var allrecords = await _historyRecRepository.Table
                  .Where(hs => hs.CreatedOnUtc < DateTime.UtcNow.AddDays(-(double)_historyofChangesSettings.SaveLogDays))
                  .ToListAsync();
             foreach (var allrecorditem in allrecords)
             {
-                await _historyRecMaprepository.DeleteAsync(allrecorditem, true);
+                await _historyRecRepository.DeleteAsync(allrecorditem, true);
             }
             //clear count is more than Boundary
-            var count = await _historyRecMaprepository.Table.CountAsync();
+            var count = await _historyRecRepository.Table.CountAsync();
             if (count > _historyofChangesSettings.MaximumRecords)
             {
-                var lastrecords = await _historyRecMaprepository.Table
+                var lastrecords = await _historyRecRepository.Table
                     .OrderBy(hs => hs.CreatedOnUtc)
                     .Take(count - _historyofChangesSettings.MaximumRecords)
                     .ToListAsync();
                 foreach (var record in lastrecords)
                 {
-                    await _historyRecMaprepository.DeleteAsync(record, true);
+                    await _historyRecRepository.DeleteAsync(record, true);
                 }
             }
         }
@@ -192,7 +192,7 @@ public class HistoryofChangesService : IHistoryofChangesService
     /// <returns>Information about item item</returns>
     public virtual async Task<IList<HistoryRecItem>> GetAllHistoryRecItemsAsync(int historyRecId)
     {
-        var historyRecItems = await _historyRecItemMaprepository.Table
+        var historyRecItems = await _historyRecItemRepository.Table
             .Where(lis => lis.HistoryRecId == historyRecId).ToListAsync();
 
         return historyRecItems;
@@ -207,7 +207,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (historyRecItem == null)
             throw new ArgumentNullException(nameof(historyRecItem));
 
-        await _historyRecItemMaprepository.InsertAsync(historyRecItem, false);
+        await _historyRecItemRepository.InsertAsync(historyRecItem, false);
     }
 
     /// <summary>
@@ -220,7 +220,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (historyRecItemId == 0)
             return null;
 
-        return await _historyRecItemMaprepository.GetByIdAsync(historyRecItemId);
+        return await _historyRecItemRepository.GetByIdAsync(historyRecItemId);
     }
 
     /// <summary>
@@ -232,7 +232,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (historyRecItem == null)
             throw new ArgumentNullException(nameof(historyRecItem));
 
-        await _historyRecItemMaprepository.UpdateAsync(historyRecItem, false);
+        await _historyRecItemRepository.UpdateAsync(historyRecItem, false);
     }
 
     /// <summary>
@@ -244,7 +244,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (historyRecItem == null)
             throw new ArgumentNullException(nameof(historyRecItem));
 
-        await _historyRecItemMaprepository.DeleteAsync(historyRecItem, false);
+        await _historyRecItemRepository.DeleteAsync(historyRecItem, false);
     }
 
     #endregion
@@ -259,7 +259,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (auditProperty == null)
             throw new ArgumentNullException(nameof(auditProperty));
 
-        await _auditPropertyMaprepository.InsertAsync(auditProperty);
+        await _auditPropertyRepository.InsertAsync(auditProperty);
     }
 
     /// <summary>
@@ -271,7 +271,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         if (auditProperty == null)
             throw new ArgumentNullException(nameof(auditProperty));
 
-        await _auditPropertyMaprepository.DeleteAsync(auditProperty);
+        await _auditPropertyRepository.DeleteAsync(auditProperty);
     }
 
     /// <summary>
@@ -281,7 +281,7 @@ public class HistoryofChangesService : IHistoryofChangesService
     /// <returns>Audit Properties lists</returns>
     public virtual async Task<IList<AuditProperty>> GetAllAuditPropertiesAsync(string pattern = "")
     {
-        var auditProperties = _auditPropertyMaprepository.Table;
+        var auditProperties = _auditPropertyRepository.Table;
 
         // Filter search
         if (!string.IsNullOrEmpty(pattern) && pattern != "--SEARCH--")
