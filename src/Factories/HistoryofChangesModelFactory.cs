@@ -27,17 +27,17 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
     {
         #region Fields
 
-        private readonly IHistoryofChangesService _activityLogService;
+        private readonly IHistoryofChangesService _historyofChangesService;
         private readonly ICustomerService _customerService;
         private readonly ILanguageService _languageService;
         private readonly IProductService _productService;
         private readonly ICategoryService _categoryService;
         private readonly IManufacturerService _manufacturerService;
         private readonly IDateTimeHelper _dateTimeHelper;
-        private readonly HistoryofChangesSettings _activityLogSettings;
+        private readonly HistoryofChangesSettings _historyofChangesSettings;
         private readonly ZENDATRALogger _logger;
 
-        private bool _hideDetailsButton;
+        private bool _showDebugInfo;
 
         #endregion
 
@@ -52,18 +52,18 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
             IDateTimeHelper dateTimeHelper,
             HistoryofChangesSettings historyofChangesSettings)
         {
-            _activityLogService = historyofChangesService;
+            _historyofChangesService = historyofChangesService;
             _customerService = customerService;
             _languageService = languageService;
             _productService = productService;
             _categoryService = categoryService;
             _manufacturerService = manufacturerService;
             _dateTimeHelper = dateTimeHelper;
-            _activityLogSettings = historyofChangesSettings;
+            _historyofChangesSettings = historyofChangesSettings;
             
-            _hideDetailsButton = _activityLogSettings.showDebugInfo;
+            _showDebugInfo = _historyofChangesSettings.showDebugInfo;
 
-            _logger = new ZENDATRALogger(_hideDetailsButton);
+            _logger = new ZENDATRALogger(_showDebugInfo);
         }
 
         #endregion
@@ -183,7 +183,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
 
         private async Task LogMessage(string message)
         {
-            if (!_hideDetailsButton) return;
+            if (!_showDebugInfo) return;
             await _logger.LogMessageAsync(message);
         }
         #endregion
@@ -212,12 +212,12 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
 
             //get parameters to filter log
             DateTime? createdOnFromValue = searchModel.CreatedOnFrom == null ? null
-                : (DateTime?)_dateTimeHelper.ConvertToUtcTime(searchModel.CreatedOnFrom.Value, await _dateTimeHelper.GetCurrentTimeZoneAsync());
-            DateTime? createdToFromValue = searchModel.CreatedOnTo == null ? null
-                : (DateTime?)_dateTimeHelper.ConvertToUtcTime(searchModel.CreatedOnTo.Value, await _dateTimeHelper.GetCurrentTimeZoneAsync()).AddDays(1);
+                : _dateTimeHelper.ConvertToUtcTime(searchModel.CreatedOnFrom.Value, await _dateTimeHelper.GetCurrentTimeZoneAsync());
+            DateTime? createdOnToValue = searchModel.CreatedOnTo == null ? null
+                : _dateTimeHelper.ConvertToUtcTime(searchModel.CreatedOnTo.Value, await _dateTimeHelper.GetCurrentTimeZoneAsync()).AddDays(1);
 
-            var activityLog = await _activityLogService.GetAllHistoryRecsAsync(createdOnFrom: createdOnFromValue,
-                createdOnTo: createdToFromValue,
+            var historyRecs = await _historyofChangesService.GetAllHistoryRecsAsync(createdOnFrom: createdOnFromValue,
+                createdOnTo: createdOnToValue,
                 entityGroup: searchModel.EntityGroup,
                 entityId: searchModel.EntityId,
                 pageIndex: searchModel.Page - 1,
@@ -225,13 +225,12 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
                 ipAddress: searchModel.IpAddress);
 
             //prepare list model
-            var model = await new HistoryRecListModel().PrepareToGridAsync(searchModel, activityLog, () =>
+            var model = await new HistoryRecListModel().PrepareToGridAsync(searchModel, historyRecs, () =>
             {
-                return activityLog.SelectAwait(async historyRec =>
+                return historyRecs.SelectAwait(async historyRec =>
                 {
                     //fill in model values from the entity
-                    var logModel = await PrepareHistoryModelRecAsync(historyRec);
-                    return logModel;
+                    return await PrepareHistoryModelRecAsync(historyRec);
                 });
             });
 
@@ -243,7 +242,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
             if (searchModel == null)
                 throw new ArgumentNullException(nameof(searchModel));
 
-            IList<HistoryRecItem> itemsHistoryRecs = await _activityLogService.GetAllHistoryRecItemsAsync(
+            IList<HistoryRecItem> itemsHistoryRecs = await _historyofChangesService.GetAllHistoryRecItemsAsync(
                 historyRecId: searchModel.HistoryRecId);
 
             var historyRecItems = itemsHistoryRecs.ToPagedList(searchModel);
@@ -295,7 +294,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
                 throw new ArgumentNullException(nameof(searchModel));
 
 
-            var activityLog = await _activityLogService.GetAllHistoryRecsAsync(
+            var historyRecs = await _historyofChangesService.GetAllHistoryRecsAsync(
                 entityGroup: searchModel.EntityGroup,
                 entityId: searchModel.EntityId,
                 pageIndex: searchModel.Page - 1,
@@ -303,9 +302,9 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Factories
                 ipAddress:null);
 
             //prepare list model
-            var model = await new HistoryRecListModel().PrepareToGridAsync(searchModel, activityLog, () =>
+            var model = await new HistoryRecListModel().PrepareToGridAsync(searchModel, historyRecs, () =>
             {
-                return activityLog.SelectAwait(async x =>
+                return historyRecs.SelectAwait(async x =>
                 {
                     return await PrepareHistoryModelRecAsync(x);
                 });
