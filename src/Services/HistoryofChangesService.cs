@@ -87,9 +87,7 @@ public class HistoryofChangesService : IHistoryofChangesService
         //ar => ar.CreatedOnUtc descending
         historyRecs = historyRecs.OrderByDescending(ar => ar.CreatedOnUtc);
 
-        var historyRecsList = await historyRecs.ToPagedListAsync(pageIndex, pageSize);
-
-        return historyRecsList;
+        return await historyRecs.ToPagedListAsync(pageIndex, pageSize);
     }
 
     /// <summary>
@@ -159,22 +157,22 @@ public class HistoryofChangesService : IHistoryofChangesService
         else
         {
             //clear old Log
-            var allrecords = await _historyRecRepository.Table
-                 .Where(hs => hs.CreatedOnUtc < DateTime.UtcNow.AddDays(-(double)_historyofChangesSettings.SaveLogDays))
+            var oldRecords = await _historyRecRepository.Table
+                 .Where(hs => hs.CreatedOnUtc < DateTime.UtcNow.AddDays(-_historyofChangesSettings.SaveLogDays))
                  .ToListAsync();
-            foreach (var allrecorditem in allrecords)
+            foreach (var oldRecord in oldRecords)
             {
-                await _historyRecRepository.DeleteAsync(allrecorditem, true);
+                await _historyRecRepository.DeleteAsync(oldRecord, true);
             }
             //clear count is more than Boundary
             var count = await _historyRecRepository.Table.CountAsync();
             if (count > _historyofChangesSettings.MaximumRecords)
             {
-                var lastrecords = await _historyRecRepository.Table
+                var oldestRecords = await _historyRecRepository.Table
                     .OrderBy(hs => hs.CreatedOnUtc)
                     .Take(count - _historyofChangesSettings.MaximumRecords)
                     .ToListAsync();
-                foreach (var record in lastrecords)
+                foreach (var record in oldestRecords)
                 {
                     await _historyRecRepository.DeleteAsync(record, true);
                 }
@@ -192,10 +190,8 @@ public class HistoryofChangesService : IHistoryofChangesService
     /// <returns>Information about item item</returns>
     public virtual async Task<IList<HistoryRecItem>> GetAllHistoryRecItemsAsync(int historyRecId)
     {
-        var historyRecItems = await _historyRecItemRepository.Table
+        return await _historyRecItemRepository.Table
             .Where(lis => lis.HistoryRecId == historyRecId).ToListAsync();
-
-        return historyRecItems;
     }
 
     /// <summary>
@@ -289,9 +285,7 @@ public class HistoryofChangesService : IHistoryofChangesService
 
         auditProperties = auditProperties.OrderBy(ap => ap.Property);
 
-        var lists = await auditProperties.ToListAsync();
-
-        return lists;
+        return await auditProperties.ToListAsync();
     }
     #endregion
 
