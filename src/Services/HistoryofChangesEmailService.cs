@@ -31,7 +31,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Services;
 /// </summary>
 public class HistoryofChangesEmailService: IHistoryofChangesEmailService
 {
-    #region Feelds
+    #region Fields
 
     private readonly IRepository<HistoryRec> _historyRecRepository;
     private readonly IHistoryofChangesService _historyofChangesService;
@@ -173,24 +173,19 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
                 var fromName = mailAccount.DisplayName;
                 var subject = "History of Changes";
 
-                string customerNopTitle = "";
-                string customerNopGuidTitle = "";
-                string customerNopMapNopRoleTitle = "";
-                string customerNopMapNopCustomerTitle = "";
-
-                customerNopTitle = await _localizationService
+                var entityGroupTitle = await _localizationService
                 .GetResourceAsync("Plugin.MelveVo.HistoryofChange.Admin.nopCustomer"
                 ,lang.Id, logIfNotFound: false);
 
-                customerNopGuidTitle = await _localizationService
+                var oldValueTitle = await _localizationService
                 .GetResourceAsync("Plugin.MelveVo.HistoryofChange.Admin.nopCustomerGuid"
                 ,lang.Id, logIfNotFound: false);
 
-                customerNopMapNopCustomerTitle = await _localizationService
+                var newValueTitle = await _localizationService
                 .GetResourceAsync("Plugin.MelveVo.HistoryofChange.Admin.CustomerProductOrderMapNopCustomerTitle"
                 ,lang.Id, logIfNotFound: false);
 
-                customerNopMapNopRoleTitle = await _localizationService
+                var dateTitle = await _localizationService
                .GetResourceAsync("Plugin.MelveVo.HistoryofChange.Admin.CustomerProductOrderMapNopRole"
                ,lang.Id, logIfNotFound: false);
                
@@ -274,10 +269,10 @@ public class HistoryofChangesEmailService: IHistoryofChangesEmailService
                         message.Append($"{linkTitle}");
                         message.Append("<table>");
                         message.Append("<tr>");
-                        message.Append($"<th>{customerNopTitle}</th>");
-                        message.Append($"<th>{customerNopGuidTitle}</th>");
-                        message.Append($"<th>{customerNopMapNopCustomerTitle}</th>");
-                        message.Append($"<th>{customerNopMapNopRoleTitle}</th>");
+                        message.Append($"<th>{entityGroupTitle}</th>");
+                        message.Append($"<th>{oldValueTitle}</th>");
+                        message.Append($"<th>{newValueTitle}</th>");
+                        message.Append($"<th>{dateTitle}</th>");
                         message.Append("</tr>");
                             
                     }
