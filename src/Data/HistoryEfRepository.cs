@@ -79,19 +79,19 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
         private Task DeletePrAsync(TEntity entity, bool publishEvent = true) => base.DeleteAsync(entity, publishEvent);
         private Task DeletePrAsync(IList<TEntity> entities, bool publishEvent = true) => base.DeleteAsync(entities, publishEvent);
 
-        private async Task<IList<string>> GetPropetyProductSettings(string pattern)
+        private async Task<IList<string>> GetAuditPropertiesAsync(string pattern)
         {
             var defaultCacheKey = _staticCacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.AuditProperty_Key_CacheKey, pattern);
 
-            var result = await _staticCacheManager.GetAsync(defaultCacheKey, async () =>
+            return await _staticCacheManager.GetAsync(defaultCacheKey, async () =>
             {
-                var _repository = EngineContext.Current.Resolve<IRepository<AuditProperty>>();
+                var repository = EngineContext.Current.Resolve<IRepository<AuditProperty>>();
 
                 var list = new List<string>();
 
                 pattern += ".";
 
-                foreach (var item in await _repository.Table.ToListAsync())
+                foreach (var item in await repository.Table.ToListAsync())
                 {
                     if (string.IsNullOrWhiteSpace(item.Property))
                         continue;
@@ -99,16 +99,14 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                     if (!item.Property.StartsWith(pattern, StringComparison.InvariantCultureIgnoreCase))
                         continue;
 
-                    var str1 = item.Property.Substring(pattern.Length);
+                    var propertyName = item.Property.Substring(pattern.Length);
 
-                    if (!string.IsNullOrWhiteSpace(str1))
-                        list.Add(str1);
+                    if (!string.IsNullOrWhiteSpace(propertyName))
+                        list.Add(propertyName);
                 }
 
                 return list;
             });
-
-            return result;
         }
 
         private async Task CheckHistoryAsync(IEnumerable<TEntity> entities, HistoryType historyType)
@@ -216,7 +214,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
 
                 var historyRecItems = new List<HistoryRecItem>();
 
-                var historyRecId = 0;
+                var entityId = 0;
 
                 if (entity is LocalizedProperty)
                 {
@@ -240,13 +238,13 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                     if (string.IsNullOrWhiteSpace(pattern))
                         return;
 
-                    var props1 = await GetPropetyProductSettings(pattern);
+                    var localizedProps = await GetAuditPropertiesAsync(pattern);
 
-                    if (!props1.Any())
+                    if (!localizedProps.Any())
                         return;
 
                     //check property
-                    if (!props1.Contains(lp.LocaleKey))
+                    if (!localizedProps.Contains(lp.LocaleKey))
                         return;
 
                     switch (historyType)
@@ -261,33 +259,21 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                             });
                             break;
                         case HistoryType.Deleted:
+                            historyRecItems.Add(new HistoryRecItem()
                             {
-                                if (!(entity is LocalizedProperty))
-                                    return;
-
-                                var lp1 = entity as LocalizedProperty;
-                                if (lp1 == null)
-                                    return;
-
-                                historyRecItems.Add(new HistoryRecItem()
-                                {
-                                    EntityId = entity.Id,
-                                    EntityKey = lp1.LocaleKey,
-                                    LanguageId = lp1.LanguageId,
-                                    OldValue = lp1.LocaleValue,
-                                });
-                            }
+                                EntityId = entity.Id,
+                                EntityKey = lp.LocaleKey,
+                                LanguageId = lp.LanguageId,
+                                OldValue = lp.LocaleValue,
+                            });
                             break;
                         case HistoryType.Update:
                             {
-                                if (!(entity is LocalizedProperty))
+                                var storedLp = await GetByIdAsync(entity.Id) as LocalizedProperty;
+                                if (storedLp == null)
                                     return;
 
-                                var lp1 = await GetByIdAsync(entity.Id) as LocalizedProperty;
-                                if (lp1 == null)
-                                    return;
-
-                                if ((lp.LocaleValue).Equals(lp1.LocaleValue))
+                                if (lp.LocaleValue.Equals(storedLp.LocaleValue))
                                     return;
 
                                 historyRecItems.Add(new HistoryRecItem()
@@ -296,7 +282,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                                     EntityKey = lp.LocaleKey,
                                     LanguageId = lp.LanguageId,
                                     NewValue = lp.LocaleValue,
-                                    OldValue = lp1.LocaleValue,
+                                    OldValue = storedLp.LocaleValue,
                                 });
                             }
                             break;
@@ -316,7 +302,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                 if (settings.showDebugInfo)
                     zendatraLogger = new ZENDATRALogger(settings.showDebugInfo);
 
-                var props = await GetPropetyProductSettings(pattern);
+                var props = await GetAuditPropertiesAsync(pattern);
 
                 if (!props.Any())
                     return;
@@ -361,28 +347,28 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                         }
                         break;
                     case HistoryType.Update:
-                        var ent = await GetByIdAsync(entity.Id);
+                        var storedEntity = await GetByIdAsync(entity.Id);
 
-                        if (ent == null)
+                        if (storedEntity == null)
                             return;
 
                         foreach (var prop in props)
                         {
                             var val = $"{GetPropValue(entity, prop)}";
-                            var val1 = $"{GetPropValue(ent, prop)}";
-                            if (val == val1)
+                            var storedVal = $"{GetPropValue(storedEntity, prop)}";
+                            if (val == storedVal)
                                 continue;
 
-                            if (ent?.GetType()?.GetProperty(prop)?.PropertyType == typeof(decimal))
+                            if (storedEntity?.GetType()?.GetProperty(prop)?.PropertyType == typeof(decimal))
                             {
                                 decimal decimal1, decimal2;
                                 if (decimal.TryParse(val, out decimal1)
-                                    && decimal.TryParse(val1, out decimal2) && decimal1 == decimal2)
+                                    && decimal.TryParse(storedVal, out decimal2) && decimal1 == decimal2)
                                     continue;
                             }
 
                             if (settings.showDebugInfo)
-                                await zendatraLogger!.LogMessageAsync($"{historyType} {prop} {val} != {val1}");
+                                await zendatraLogger!.LogMessageAsync($"{historyType} {prop} {val} != {storedVal}");
 
                             historyRecItems.Add(new HistoryRecItem()
                             {
@@ -390,7 +376,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                                 EntityKey = prop,
                                 LanguageId = 0,
                                 NewValue = val,
-                                OldValue = val1
+                                OldValue = storedVal
                             });
                         }
                         break;
@@ -399,7 +385,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                 if (!historyRecItems.Any())
                     return;
 
-                historyRecId = entity.Id;
+                entityId = entity.Id;
 
                 //get Product ID if the entity is a product mapping, a ProductPicture or a ProductAttributeCombination
                 if (pattern == SPHISTORYPRODUCTPROPERTY_CATEGORYPRODUCT_AUDIT ||
@@ -409,7 +395,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                 {
                     try
                     {
-                        historyRecId = (int)GetPropValue(entity, "ProductId");
+                        entityId = (int)GetPropValue(entity, "ProductId");
                     }
                     catch (Exception ex)
                     {
@@ -431,9 +417,9 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                     try
                     {
                         var repository = EngineContext.Current.Resolve<IRepository<CustomerAddressMapping>>();
-                        historyRecId = repository.Table.FirstOrDefault(cam => cam.AddressId == historyRecId)
+                        entityId = repository.Table.FirstOrDefault(cam => cam.AddressId == entityId)
                             ?.CustomerId ?? 0;
-                        if (historyRecId == 0)
+                        if (entityId == 0)
                             return;
                     }
                     catch (Exception ex)
@@ -450,7 +436,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
                     }
                 }
 
-                await InsertHistory(historyType, pattern, historyRecId, historyRecItems);
+                await InsertHistory(historyType, pattern, entityId, historyRecItems);
             }
             catch (Exception ex)
             {
@@ -486,17 +472,17 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Data
 
             recHistory.HistoryType = historyType;
 
-            var historRepo = EngineContext.Current.Resolve<IRepository<HistoryRec>>();
-            var historRecItemRepo = EngineContext.Current.Resolve<IRepository<HistoryRecItem>>();
+            var historyRecRepository = EngineContext.Current.Resolve<IRepository<HistoryRec>>();
+            var historyRecItemRepository = EngineContext.Current.Resolve<IRepository<HistoryRecItem>>();
 
-            if (historRepo != null && historRecItemRepo != null)
+            if (historyRecRepository != null && historyRecItemRepository != null)
             {
-                await historRepo.InsertAsync(recHistory);
+                await historyRecRepository.InsertAsync(recHistory);
 
                 foreach (var item in historyRecItems)
                 {
                     item.HistoryRecId = recHistory.Id;
-                    await historRecItemRepo.InsertAsync(item);
+                    await historyRecItemRepository.InsertAsync(item);
                 }
             }
         }
