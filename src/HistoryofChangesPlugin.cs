@@ -330,7 +330,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
         var settingService = EngineContext.Current.Resolve<ISettingService>();
         var historyofChangesSettings = EngineContext.Current.Resolve<HistoryofChangesSettings>();
 
-        if (historyofChangesSettings.Version < 304)
+        if (historyofChangesSettings.Version < PluginLog.ReleaseVersion)
         {
             if (historyofChangesSettings.Version < 302)
             {
@@ -355,7 +355,7 @@ public class HistoryofChangesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
                 }
             }
 
-            historyofChangesSettings.Version = 304;
+            historyofChangesSettings.Version = PluginLog.ReleaseVersion;
             await settingService.SaveSettingAsync(historyofChangesSettings);
 
             //InstallLocaleResources.Update

@@ -114,7 +114,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
         #region Configure
 
 
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public async Task<IActionResult> Configure()
         {
             await InstallLocaleResources.UpdateAsync();
@@ -146,7 +146,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
         }
 
         [HttpPost, FormValueRequired("save")]
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public async Task<IActionResult> Configure(ConfigureModel model)
         {
             if (!ModelState.IsValid)
@@ -226,14 +226,14 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
             return await Configure();
         }
 
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public IActionResult ClearLogFile()
         {
             _ZENDATRALogger.ClearLogFile();
             return RedirectToAction("Configure", "HistoryofChanges", new { area = AreaNames.ADMIN });
         }
 
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
 
         public async Task<IActionResult> GetLogFile()
         {
@@ -247,7 +247,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
 
         [HttpPost, ActionName("Configure")]
         [FormValueRequired("notifyadminbyemail")]
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public async Task<IActionResult> NotifyAdminByEmail(ConfigureModel model)
         {
             await _HistoryofChangesEmailService.EmailLogAsync();
@@ -257,7 +257,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
         #endregion Configure
         #region History Log
 
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public async Task<IActionResult> ListLogs()
         {
             //prepare model
@@ -269,7 +269,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
         }
 
         [HttpPost]
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public async Task<IActionResult> ListLogs(
             HistoryRecSearchModel searchModel
             )
@@ -281,7 +281,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
 
 
         [HttpPost]
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public async Task<IActionResult> Delete(int id)
         {
             //try to get a log record with the specified id
@@ -293,7 +293,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
             return new NullJsonResult();
         }
 
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public async Task<IActionResult> ClearAll()
         {
             await _HistoryofChangesLogService.ClearAllLogAsync(true);
@@ -301,7 +301,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
             return RedirectToAction("Configure");
         }
 
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public async Task<IActionResult> AdminTabStripContent(string entitygroup = "", int entityid = 0)
         {
             if (string.IsNullOrWhiteSpace(entitygroup) || entityid == 0)
@@ -315,7 +315,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
         }
 
         [HttpPost]
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public async Task<IActionResult> AdminTabStripContentList(TabContentSearchModel searchModel)
         {
             //validate search model
@@ -329,7 +329,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Controllers
         }
 
         [HttpPost]
-        [CheckPermission("Customers.ActivityLogView")]
+        [CheckPermission(HistoryofChangesPermissionProvider.ManageHistoryofChanges)]
         public virtual async Task<IActionResult> GetDetails(HistoryRecItemSearchModel searchModel)
         {
             var model = await _HistoryofChangesModelFactory.PrepareHistoryRecItemListModelAsync(searchModel);
