@@ -9,20 +9,20 @@ public class ZENDATRALogger
 {
     private readonly INopFileProvider fileProvider;
     private readonly bool showDebugInfo;
-    private string screenDebugMessage;
+    private string logName;
     private string fullLogFilePath;
 
     public ZENDATRALogger(bool showDebugInfo = false)
     {
         this.showDebugInfo = showDebugInfo;
-        screenDebugMessage = PluginLog.SystemName;
-        screenDebugMessage = screenDebugMessage.Replace(".Plugin.", " ");
-        if (screenDebugMessage.Length==0)
+        logName = PluginLog.SystemName;
+        logName = logName.Replace(".Plugin.", " ");
+        if (logName.Length==0)
         {
-            screenDebugMessage="ZENDATRALogger";
+            logName="ZENDATRALogger";
         }
         fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
-        fullLogFilePath=fileProvider.MapPath("~/App_Data/"+screenDebugMessage+"Log.txt");
+        fullLogFilePath=fileProvider.MapPath("~/App_Data/"+logName+"Log.txt");
     }
 
     /// <summary>
