@@ -40,8 +40,7 @@ namespace MelveVo.Plugin.Misc.HistoryofChanges.Extensions
         {
             if (string.IsNullOrWhiteSpace(html)) return html;
             if (string.IsNullOrWhiteSpace(pattern)) return html;
-            var idvalue = 0;
-            if (!int.TryParse(html, out idvalue)) return html;
+            if (!int.TryParse(html, out var idvalue)) return html;
             if (idvalue == 0) return html;
 
             string htmlReplace = "";
